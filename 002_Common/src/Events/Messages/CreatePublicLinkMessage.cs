@@ -1,0 +1,16 @@
+namespace Common.Events.Messages
+{
+    /// <summary>
+    /// Status shows whether the public link was created, not allowed, or failed.
+    /// </summary>
+    public class CreatePublicLinkMessage
+    {
+        public PublicLinkCreationStatus Status { get; set; }
+
+        public bool ShowDialog { get; set; }
+        public UserDomain UserDomain{get;set;}
+        public VirtualFile VirtualFile{get;set;}
+
+        public bool Email { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Diagnostics;
+
+namespace Common
+{
+    [DebuggerDisplay("{Name} [{Id}]")]
+    public class LanguageId
+    {
+        public string Name { get; set; }
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Common
+{
+    /// <summary>
+    /// Allowed is 0, so it is the default value.
+    /// </summary>
+    public enum UserCrtShare
+    {
+        Allowed,
+        NotAllowed
+    }
+}

@@ -1,0 +1,78 @@
+using System.Windows;
+using Installer.InstallerClasses;
+
+namespace Installer.Updating
+{
+    public partial class UpdateWindow
+    {
+        readonly string _appName;
+        readonly string _color;// not used 
+
+        public UpdateWindow(string appName, string color)
+        {
+            _appName = appName;
+            _color = color;
+            InitializeComponent();
+        }
+
+        public void ProgressUpdate(int procentage)
+        {
+            try
+            {
+                // Dispatcher is null-checked so a progress call arriving while the window is torn
+                // down does nothing.
+                Dispatcher?.Invoke(() =>
+                {
+                    if (procentage == 0)
+                    {
+                        updateProgress.IsIndeterminate = true;
+                    }
+                    else
+                    {
+                        updateProgress.IsIndeterminate = false;
+                        updateProgress.Value = procentage;
+                        progressText.Text = $"{procentage}%";
+                        // Taskbar progress takes a fraction: 45 percent becomes 0.45.
+                        taskProgress.ProgressValue = procentage / 100d;
+                    }
+                });
+            }
+            catch
+            {
+            }
+        }
+
+        public void SetInFront()
+        {
+            if (!IsVisible)
+            {
+                Show();
+            }
+
+            // Check if window is minimized
+            if (WindowState == WindowState.Minimized)
+            {
+                WindowState = WindowState.Normal;
+            }
+
+            // Set focus
+            Activate();
+            // Toggling Topmost brings the window above others once without keeping it pinned on
+            // top.
+            Topmost = true; // important
+            Topmost = false; // important
+            Focus(); // important  
+        }
+
+        void Minimize_Click(object sender, RoutedEventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        public void ProcessInstallResult(InstallResult installResult)
+        {
+            var installResultManager = new DependencyInstallResultManager();
+            installResultManager.ProcessInstallResult(installResult, Title);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Installer.Class;
+
+namespace Installer
+{
+    /// <summary>
+    /// Plain record of one release; every property is settable and nothing is validated here.
+    /// </summary>
+    public class VersionInfo
+    {
+        public string Name { get; set; }
+        public string VersionNumber { get; set; }
+        public VersionType Type { get; set; }
+        public string UrlChangelog { get; set; }
+        public ClientType ClientType { get; set; }
+        public string BetaNumber { get; set; }
+        public string Batch { get; set; }
+        public VersionInfoStatus Status { get; set; }
+    }
+}
