@@ -1,5 +1,4 @@
 using System.IO;
-using Foundation.Extensions;
 
 namespace Common
 {

@@ -80,25 +80,26 @@ namespace Common
                    response.StatusCode == HttpStatusCode.BadGateway;
         }
 
-        private static PolicyBuilder BuildPolicy<TResult>(Func<TResult, bool> handleResult = null,
-            Func<Exception, bool> exceptionToHandle = null)
+        private static PolicyBuilder BuildPolicy(Func<Exception, bool> exceptionToHandle = null)
         {
-            var policy = exceptionToHandle != null
+            return exceptionToHandle != null
                 ? Policy.Handle<Exception>(e => exceptionToHandle.Invoke(e) && !ExceptionOnSomeLevelSaysOffline(e))
                 : Policy.Handle<Exception>(e => !ExceptionOnSomeLevelSaysOffline(e));
+        }
 
-            if (handleResult != null)
-            {
-                policy.OrResult(handleResult);
-            }
-
-            return policy;
+        /// <summary>
+        /// OrResult gives a new builder, so the result check is added where the policy is built.
+        /// </summary>
+        private static PolicyBuilder<TResult> BuildPolicy<TResult>(Func<TResult, bool> handleResult,
+            Func<Exception, bool> exceptionToHandle)
+        {
+            return BuildPolicy(exceptionToHandle).OrResult(handleResult ?? (result => false));
         }
 
         public static Task ExecuteAsync(Func<Task> func, Action<Exception> onRetry,
             Func<Exception, bool> exceptionToHandle = null)
         {
-            return BuildPolicy<Task>(null, exceptionToHandle)
+            return BuildPolicy(exceptionToHandle)
                 .WaitAndRetryAsync(RetryCount, i => TimeSpan.FromSeconds(RetryTimeFactor),
                     (ex, ts, retryCount, _) =>
                     {
@@ -112,8 +113,8 @@ namespace Common
             return BuildPolicy(handleResult, exceptionToHandle)
                 .WaitAndRetryAsync(RetryCount, i => TimeSpan.FromSeconds(RetryTimeFactor), (ex, ts, retryCount, _) =>
                 {
-                    Log.Error(ex, $"Error when doing operation with retry policy; Attempt # {retryCount}");
-                    onRetry(ex);
+                    Log.Error(ex.Exception, $"Error when doing operation with retry policy; Attempt # {retryCount}");
+                    onRetry(ex.Exception);
                 })
                 .ExecuteAsync(func);
         }
@@ -135,8 +136,8 @@ namespace Common
             return BuildPolicy(handleResult, exceptionToHandle)
                 .WaitAndRetry(RetryCount, i => TimeSpan.FromSeconds(RetryTimeFactor), (ex, ts, retryCount, _) =>
                     {
-                        Log.Error(ex, $"Error when doing operation with retry policy; Attempt # {retryCount}");
-                        onRetry(ex);
+                        Log.Error(ex.Exception, $"Error when doing operation with retry policy; Attempt # {retryCount}");
+                        onRetry(ex.Exception);
                     })
                 .ExecuteAndCapture(function)
                 .Result;

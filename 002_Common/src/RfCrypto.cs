@@ -15,7 +15,8 @@ namespace Common
         // This salt needs to be the same on the server
         private static readonly string SaltKey = "SALT_KEY_PLACEHOLDER";
 
-        private static readonly string VIKey = "";
+        // Rijndael's IV is one 16-byte block; like the salt, it must match the server's.
+        private static readonly string VIKey = "VI_PLACEHOLDER16";
 
         public static string Encrypt(string plainText, string HashKey, string salt, string VI)
         {
@@ -95,7 +96,7 @@ namespace Common
                 throw new Exception();
             }
 
-            plainText = plainText.Remove(0, 9);
+            plainText = plainText.Remove(0, "IxreVex".Length);
             return plainText;
         }
 

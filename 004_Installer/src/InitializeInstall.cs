@@ -264,7 +264,7 @@ namespace Installer
 
             UpdateProgressAction(65);
 
-            if (result == InstallResult.Success || result == InstallResult.RestartRequired)
+            if (result == InstallResult.Successful || result == InstallResult.RestartRequired)
             {
                 CreateShortcuts();
                 UpdateProgressAction(85);

@@ -1,5 +1,3 @@
-using Installer.Class;
-
 namespace Installer
 {
     /// <summary>

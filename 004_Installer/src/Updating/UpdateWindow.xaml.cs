@@ -64,6 +64,13 @@ namespace Installer.Updating
             Focus(); // important  
         }
 
+        void UpdateWindow_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // The title is also the caption of the restart question in ProcessInstallResult.
+            Title = _appName;
+            ApplicationTitle.Text = _appName;
+        }
+
         void Minimize_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
