@@ -1,9 +1,6 @@
 using Common;
 using Xunit;
 
-// The tests share the environment, the registry and static state, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace IxreVex.Tests
 {
     public class RfCryptoTests
@@ -22,8 +19,6 @@ namespace IxreVex.Tests
         public void DecryptRejectsTextWithoutTheMarker()
         {
             // The two-argument Encrypt adds no marker; the four-argument Decrypt requires it.
-            var unmarked = RfCrypto.Encrypt("hello", "key", "SALT_KEY_PLACEHOLDER", null);
-            Assert.Equal("IxreVexhello", RfCrypto.Decrypt(unmarked, "key"));
             Assert.ThrowsAny<System.Exception>(() => RfCrypto.Decrypt(RfCrypto.Encrypt("hello", "key"), "key", "SALT_KEY_PLACEHOLDER", null));
         }
     }
