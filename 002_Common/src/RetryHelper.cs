@@ -88,7 +88,7 @@ namespace Common
         }
 
         /// <summary>
-        /// OrResult gives a new builder, so the result check is added where the policy is built.
+        /// Retries on the exceptions above and on each result that handleResult accepts.
         /// </summary>
         private static PolicyBuilder<TResult> BuildPolicy<TResult>(Func<TResult, bool> handleResult,
             Func<Exception, bool> exceptionToHandle)
