@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using Foundation;
 using Foundation.OS;
 using Microsoft.Win32;
 using Xunit;
@@ -47,6 +49,21 @@ namespace IxreVex.Tests
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(keyPath, false);
+            }
+        }
+
+        [Fact]
+        public void CbfsLoaderLoadsTheCallbackAssemblyFromItsFolder()
+        {
+            using (var folder = new TempFolder())
+            {
+                // Any assembly stands in for the virtual-drive library here.
+                File.Copy(typeof(Factory).Assembly.Location, folder.File("callback.CBFSConnect.dll"));
+
+                CbfsLoaderHelper.Instance.InitializeCbfsLoader(folder.Path);
+                var loaded = Assembly.Load("callback.CBFSConnect.dll");
+
+                Assert.Equal(folder.File("callback.CBFSConnect.dll"), loaded.Location);
             }
         }
     }

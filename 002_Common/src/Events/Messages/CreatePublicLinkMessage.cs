@@ -1,7 +1,7 @@
 namespace Common.Events.Messages
 {
     /// <summary>
-    /// Status shows whether the public link was created, not allowed, or failed.
+    /// Status shows whether the public link was created, and if not, why.
     /// </summary>
     public class CreatePublicLinkMessage
     {
