@@ -297,7 +297,7 @@ namespace Installer
 
         private void SetLanguage()
         {
-            _configManager.Configuration.OverwriteLanguage = Localization.Cultures.Resources.Culture.Name;
+            _configManager.Configuration.OverwriteLanguage = EmbeddedLocalizationHandler.GetCultureName();
             _configManager.SaveClientPcConfigFile();
         }
 
@@ -318,7 +318,7 @@ namespace Installer
             new Task(() => { Uninstall(fromAbort); }, TaskCreationOptions.LongRunning).Start();
         }
 
-        private void Uninstall(bool fromAbort)
+        public void Uninstall(bool fromAbort)
         {
             _log.WriteToFileThreadSafe("StartUninstallation");
 

@@ -119,8 +119,11 @@ namespace Installer
 
         void ProcessInstallResult(InstallResult installResult)
         {
-            var installResultManager = new DependencyInstallResultManager();
-            installResultManager.ProcessInstallResult(installResult, Title);
+            Dispatcher.Invoke(() =>
+            {
+                var installResultManager = new DependencyInstallResultManager();
+                installResultManager.ProcessInstallResult(installResult, Title);
+            });
         }
 
         void ShowMain(InstallationView view)
@@ -135,12 +138,16 @@ namespace Installer
         }
 
         /// <summary>
-        /// Precedence is uninstall, then reinstall, then install; silent uses the direct Install
-        /// call, otherwise the staged StartInstallation.
+        /// Precedence is uninstall, then reinstall, then install; silent uses the direct Uninstall
+        /// and Install calls, otherwise the staged StartUninstallation and StartInstallation.
         /// </summary>
         void AutoStartOperation(bool silent)
         {
-            if (_isUninstall)
+            if (_isUninstall && silent)
+            {
+                _installer.Uninstall(false);
+            }
+            else if (_isUninstall)
             {
                 _installer.StartUninstallation(false);
             }

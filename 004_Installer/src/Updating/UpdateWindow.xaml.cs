@@ -78,8 +78,11 @@ namespace Installer.Updating
 
         public void ProcessInstallResult(InstallResult installResult)
         {
-            var installResultManager = new DependencyInstallResultManager();
-            installResultManager.ProcessInstallResult(installResult, Title);
+            Dispatcher.Invoke(() =>
+            {
+                var installResultManager = new DependencyInstallResultManager();
+                installResultManager.ProcessInstallResult(installResult, Title);
+            });
         }
     }
 }
