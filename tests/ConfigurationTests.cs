@@ -148,6 +148,23 @@ namespace IxreVex.Tests
         }
 
         [Fact]
+        public void AMistypedOrMissingRegistryValueKeepsTheDefault()
+        {
+            var registry = new FakeRegistry(new Dictionary<string, object>
+            {
+                ["EnableVDI"] = 1,
+                ["CacheDelay"] = "45"
+            });
+
+            var configuration = ProgramConfiguration.ReadConfiguration(ConfigFile, registry, new FakeFileSystem());
+
+            Assert.True(configuration.IsVdiClient);
+            Assert.Equal(60, configuration.CacheDeleay);
+            Assert.Equal("calculate", configuration.VdiConfiguration.CacheFileLocation);
+            Assert.False(configuration.VdiConfiguration.HasUserConfigDrive);
+        }
+
+        [Fact]
         public void WithoutVdiTheDefaultsApply()
         {
             var configuration = ProgramConfiguration.ReadConfiguration(ConfigFile, new FakeRegistry(null), new FakeFileSystem("CacheDelay=90"));

@@ -50,6 +50,8 @@ namespace IxreVex.Tests
             }));
 
             Assert.Equal(1, runs);
+            Assert.Throws<WebException>(() => RetryHelper.Execute<int>(() =>
+                throw new WebException("offline", WebExceptionStatus.NameResolutionFailure)));
         }
 
         [Fact]
@@ -62,6 +64,8 @@ namespace IxreVex.Tests
 
             Assert.Equal(3, result);
             Assert.Equal(2, retries);
+            Assert.Throws<InvalidOperationException>(() => RetryHelper.Execute<int>(() => throw new InvalidOperationException("never"),
+                e => retries++, exceptionToHandle: e => false));
         }
     }
 }

@@ -65,6 +65,31 @@ namespace IxreVex.Tests
         }
 
         [Fact]
+        public void AFailingOrRestartedWorkerStillRunsOnceAnInterval()
+        {
+            var failing = new CountingWorker { Fails = true };
+            failing.Start(TimeSpan.FromMinutes(10));
+            Thread.Sleep(200);
+            failing.Stop();
+            Assert.Equal(1, failing.Runs);
+
+            // Stopped and started again while its first run is still working: that run ends there.
+            var worker = new CountingWorker();
+            worker.Gate.Reset();
+            CountingWorker.StartedAs.Value = 1;
+            worker.Start(TimeSpan.FromMilliseconds(10));
+            Assert.True(SpinWait.SpinUntil(() => worker.Runs == 1, TimeSpan.FromSeconds(10)));
+            worker.Stop();
+            CountingWorker.StartedAs.Value = 2;
+            worker.Start(TimeSpan.FromMilliseconds(10));
+            worker.Gate.Set();
+            Assert.True(SpinWait.SpinUntil(() => worker.RunsByStart[2] >= 5, TimeSpan.FromSeconds(10)));
+            worker.Stop();
+
+            Assert.Equal(1, worker.RunsByStart[1]);
+        }
+
+        [Fact]
         public void DirectoryCopyCopiesSubfolders()
         {
             using (var folder = new TempFolder())
@@ -148,13 +173,25 @@ namespace IxreVex.Tests
 
         private class CountingWorker : WorkerService
         {
+            /// <summary>
+            /// Which Start a run came from: the value set before that Start flows into its runs.
+            /// </summary>
+            public static readonly AsyncLocal<int> StartedAs = new AsyncLocal<int>();
+
             private int _runs;
 
             public int Runs => _runs;
+            public int[] RunsByStart { get; } = new int[3];
+            public bool Fails { get; set; }
+            public ManualResetEventSlim Gate { get; } = new ManualResetEventSlim(true);
 
             protected override void DoServiceWork()
             {
                 Interlocked.Increment(ref _runs);
+                Interlocked.Increment(ref RunsByStart[StartedAs.Value]);
+                Gate.Wait();
+                if (Fails)
+                    throw new InvalidOperationException("failed");
             }
         }
     }

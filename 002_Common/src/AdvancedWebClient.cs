@@ -84,10 +84,10 @@ namespace Common
         {
             var response = base.GetWebResponse(request, result);
             ReadCookies(response);
-            // The last response is kept so Mydispose can close it; a non-HTTP response is stored
-            // and returned as null.
+            // The last HTTP response is kept so Mydispose can close it; a non-HTTP response is
+            // stored as null and returned as it is.
             webResponse = response as HttpWebResponse;
-            return webResponse;
+            return response;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Common
             var response = base.GetWebResponse(request);
             webResponse = response as HttpWebResponse;
             ReadCookies(response);
-            return webResponse;
+            return response;
         }
 
         //Save the cookies after receiving the reply from the request response  

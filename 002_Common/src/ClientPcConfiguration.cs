@@ -484,19 +484,18 @@ namespace Common
                         {
                             var groupName = (string)searchResult.Properties["memberOf"][gIdx];
                             LogInfo("Group found : {0}", groupName);
-                            // This is a substring match, so a group named "Sync" also matches a
-                            // group named "SyncAdmins".
-                            if (groupName.Contains("CN=" + adSsoValue))
+                            // memberOf holds distinguished names, so the group's own name is the
+                            // first part, up to the comma.
+                            if (groupName.StartsWith("CN=" + adSsoValue + ",", StringComparison.Ordinal))
                             {
                                 var resultPropertyValueCollection = searchResult.Properties["objectGUID"];
                                 byte[] objectGuidBytes = resultPropertyValueCollection[0] as byte[];
                                 var objectGuid = new Guid(objectGuidBytes);
 
-                                // pwdLastSet is a FILETIME count from 1601, but DateTime ticks
-                                // start at year 1, so the date logged here is off by about 1600
-                                // years; the token keeps the raw value.
+                                // pwdLastSet is a FILETIME count from 1601; the token keeps the raw
+                                // value.
                                 var pwdLastSetBinary = (long)searchResult.Properties["pwdLastSet"][0];
-                                var pwdLastSet = new DateTime(pwdLastSetBinary, System.DateTimeKind.Utc);
+                                var pwdLastSet = DateTime.FromFileTimeUtc(pwdLastSetBinary);
 
                                 var token = new AdSsoToken { A = windowsIdenty.Name, B = pwdLastSetBinary };
                                 var tokenjson = JsonConvert.SerializeObject(token);
@@ -548,12 +547,12 @@ namespace Common
                 }
                 catch (Exception e)
                 {
-                    LogException(e, "Directory Decrypt failed. {0}", directoryPath);
+                    LogException(e, $"Directory Decrypt failed. {directoryPath}");
                 }
             }
             catch (Exception e)
             {
-                LogException(e, "Create Directory failed, {0}", directoryPath);
+                LogException(e, $"Create Directory failed, {directoryPath}");
             }
         }
         
@@ -574,7 +573,7 @@ namespace Common
             }
             catch (Exception e)
             {
-                LogException(e, "SEV100 Decryptconfig failed {0}", configPath);
+                LogException(e, $"SEV100 Decryptconfig failed {configPath}");
             }
 
             try

@@ -32,11 +32,10 @@ namespace Common
         {
             // Equality compares only ShareId, so two ACLs for different tokens or rights on the
             // same share count as equal, and List.Contains or Remove will match the first ACL for
-            // that share. The cast throws InvalidCastException for a non-ShareACL argument and
-            // NullReferenceException for null. GetHashCode is not overridden to match, so
-            // hash-based collections will not follow this equality.
-            var local = (ShareACL)obj;
-            return local.ShareId == this.ShareId;
+            // that share. A null or a non-ShareACL argument is not equal. GetHashCode is not
+            // overridden to match, so hash-based collections will not follow this equality.
+            var local = obj as ShareACL;
+            return local != null && local.ShareId == this.ShareId;
         }
 
         /// <summary>
@@ -183,9 +182,8 @@ namespace Common
         }
 
         /// <summary>
-        /// Case-insensitive match on PublicName, returning the first hit. A null FileName, or a
-        /// child with a null PublicName, throws inside the try. That counts as a failure and the
-        /// loop retries.
+        /// Case-insensitive match on PublicName, returning the first hit. A null FileName matches
+        /// only a child with a null PublicName.
         /// </summary>
         public bool GetFile(string FileName, ref VirtualFile vfile)
         {
@@ -194,12 +192,12 @@ namespace Common
             {
                 try
                 {
-                    // Any exception here restarts the whole scan. After more than 50 failures,
-                    // that is 51 attempts, the method gives up and returns false. The same happens
-                    // when the list is modified while the foreach is running.
+                    // Any exception here, such as the list being modified while the foreach is
+                    // running, restarts the whole scan. After more than 50 failures, that is 51
+                    // attempts, the method gives up and returns false.
                     foreach (VirtualFile f in mFileList)
                     {
-                        if (f.PublicName.ToLower().Equals(FileName.ToLower()))
+                        if (f.PublicName?.ToLower() == FileName?.ToLower())
                         {
                             vfile = f;
                             return true;

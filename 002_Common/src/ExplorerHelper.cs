@@ -70,14 +70,14 @@ namespace Common
 		{
 			using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			{
-				RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true);
-				regkeysub?.SetValue("AutoRestartShell", enabled ? 1 : 0);
+				using (RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true))
+					regkeysub?.SetValue("AutoRestartShell", enabled ? 1 : 0);
 			}
 
 			using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
 			{
-				RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true);
-				regkeysub?.SetValue("AutoRestartShell", enabled ? 1 : 0);
+				using (RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon", true))
+					regkeysub?.SetValue("AutoRestartShell", enabled ? 1 : 0);
 			}
 		}
 
@@ -87,21 +87,25 @@ namespace Common
 
 			using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 			{
-				RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon");
-				if (regkeysub != null)
+				using (RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon"))
 				{
-					int val = (int)regkeysub.GetValue("AutoRestartShell", 0);
-					isAutoRestarting = val == 1;
+					if (regkeysub != null)
+					{
+						int val = (int)regkeysub.GetValue("AutoRestartShell", 0);
+						isAutoRestarting = val == 1;
+					}
 				}
 			}
 
 			using (RegistryKey regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
 			{
-				RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon");
-				if (regkeysub != null)
+				using (RegistryKey regkeysub = regKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon"))
 				{
-					int val = (int)regkeysub.GetValue("AutoRestartShell", 0);
-					isAutoRestarting |= val == 1;
+					if (regkeysub != null)
+					{
+						int val = (int)regkeysub.GetValue("AutoRestartShell", 0);
+						isAutoRestarting |= val == 1;
+					}
 				}
 			}
 			return isAutoRestarting;

@@ -26,6 +26,7 @@ namespace Common
             {
                 var customSetting = new LPSHFOLDERCUSTOMSETTINGS
                 {
+                    dwSize = (uint)Marshal.SizeOf(typeof(LPSHFOLDERCUSTOMSETTINGS)),
                     dwMask = 0x00000010,  // Bit mask value: FCSM_ICONFILE
                     pszIconFile = icoFile,
                     iIconIndex = index
@@ -56,6 +57,7 @@ namespace Common
                     File.Delete(FolderPath + "\\desktop.ini");
                 var customSetting = new LPSHFOLDERCUSTOMSETTINGS
                 {
+                    dwSize = (uint)Marshal.SizeOf(typeof(LPSHFOLDERCUSTOMSETTINGS)),
                     dwMask = 0x00000010,// Bit mask value: FCSM_ICONFILE
                 };
                 uint FCS_READ = 0x00000001;
@@ -74,7 +76,7 @@ namespace Common
         private struct LPSHFOLDERCUSTOMSETTINGS
         {
             //typedef struct {
-            public readonly uint dwSize;
+            public uint dwSize;
             public uint dwMask;  //Bitwise OR of any of the initialized members. 
             public readonly IntPtr pvid;
             public readonly string pszWebViewTemplate;

@@ -118,20 +118,19 @@ namespace Common
 
 		private static void UpdateBoolean(IRegistryKey key, string name, ref bool value)
 		{
-			var val = SafeGetValue(key, name);
-			if (val == null)
+			// A value of another type, such as a string, is skipped like a missing one.
+			if (!(SafeGetValue(key, name) is int val))
 				return;
 
-			value = (int) val == 1;
+			value = val == 1;
 		}
 
 		private static void UpdateValue<T>(IRegistryKey key, string name, ref T value)
 		{
-			var val = SafeGetValue(key, name);
-			if (val == null)
+			if (!(SafeGetValue(key, name) is T val))
 				return;
 
-			value = (T)val;
+			value = val;
 		}
 
 		private static void ReadRegistryValues(IRegistryKey rootKey, ref bool isVdiClient, ref int cacheDelay, ref VdiConfiguration vdiconfig)
@@ -163,8 +162,9 @@ namespace Common
 
 		private static void UpdateCustomPaths(ref VdiConfiguration vdiconfig, IRegistryKey configKey)
 		{
-			string cacheFileLocation = string.Empty;
-			string userConfigDrive = string.Empty;
+			// A missing value keeps the default or the machine hive's path.
+			string cacheFileLocation = vdiconfig.CacheFileLocation;
+			string userConfigDrive = vdiconfig.UserConfigDrive;
 
 			UpdateValue(configKey, KEY_CACHE_FILE_LOCATION, ref cacheFileLocation);
 			UpdateValue(configKey, KEY_USER_CONFIG_DRIVE, ref userConfigDrive);
@@ -204,7 +204,10 @@ namespace Common
 				if (currentLine.StartsWith("#") || string.IsNullOrWhiteSpace(currentLine))
 					continue;
 
-				var keyValue = currentLine.Split('=');
+				// Only the first '=' splits, so a value may hold one itself.
+				var keyValue = currentLine.Split(new[] { '=' }, 2);
+				if (keyValue.Length < 2)
+					continue;
 				switch (keyValue[0])
 				{
 					case KEY_ENABLE_VDI:

@@ -128,7 +128,7 @@ namespace Common
 
         public static TResult Execute<TResult>(Func<TResult> function)
         {
-            return _policy.ExecuteAndCapture(function).Result;
+            return _policy.Execute(function);
         }
 
         public static TResult Execute<TResult>(Func<TResult> function, Action<Exception> onRetry, Func<TResult, bool> handleResult = null, Func<Exception, bool> exceptionToHandle = null)
@@ -139,8 +139,7 @@ namespace Common
                         Log.Error(ex.Exception, $"Error when doing operation with retry policy; Attempt # {retryCount}");
                         onRetry(ex.Exception);
                     })
-                .ExecuteAndCapture(function)
-                .Result;
+                .Execute(function);
         }
     }
 }

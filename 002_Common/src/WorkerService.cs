@@ -46,20 +46,33 @@ namespace Common
         private async Task StartWorking()
         {
             var canceledCurrentWork = false;
-            while (IsRunning)
+            // This run's own source: once Stop and a new Start have replaced it, this run ends.
+            var tokenSource = _tokenSource;
+            while (IsRunning && tokenSource == _tokenSource)
             {
                 try
                 {
                     if (!canceledCurrentWork)
-                        DoServiceWork();
+                    {
+                        try
+                        {
+                            DoServiceWork();
+                        }
+                        catch
+                        {
+                            // The interval is still kept before the next run
+                        }
+                    }
                     else
                         canceledCurrentWork = false;
-                    await Task.Delay(WorkInterval, _tokenSource.Token);
+                    await Task.Delay(WorkInterval, tokenSource.Token);
                 }
                 catch (TaskCanceledException)
                 {
                     canceledCurrentWork = true;
-                    _tokenSource = new CancellationTokenSource();
+                    var renewed = new CancellationTokenSource();
+                    if (Interlocked.CompareExchange(ref _tokenSource, renewed, tokenSource) == tokenSource)
+                        tokenSource = renewed;
                 }
                 catch
                 {

@@ -56,10 +56,9 @@ namespace Common.Skinning
                 fileContent += string.Format("UmbrellaPlaceholderDomain={0}{1}", installInfo.UmbrellaPlaceholderDomain, Environment.NewLine);
             if (!string.IsNullOrEmpty(installInfo.UmbrellaDefaultDomain))
                 fileContent += string.Format("UmbrellaDefaultDomain={0}{1}", installInfo.UmbrellaDefaultDomain, Environment.NewLine);
-            // The double is formatted with the current culture. For example, 2.5 can be written as
-            // "2,5" on a machine whose culture uses a comma decimal separator.
+            // The double is formatted with the invariant culture, so 2.5 is "2.5" on every machine.
             if (installInfo.UploadChunkSizeMb != 0)
-                fileContent += string.Format("UploadChunkSizeMb={0}{1}", installInfo.UploadChunkSizeMb, Environment.NewLine);
+                fileContent += string.Format(System.Globalization.CultureInfo.InvariantCulture, "UploadChunkSizeMb={0}{1}", installInfo.UploadChunkSizeMb, Environment.NewLine);
 
             // An empty InstallerInfo still creates the file, as an empty ini.
             File.WriteAllText(iniPath, fileContent);

@@ -314,9 +314,11 @@ namespace Common.Skinning
 
                 if (contentsAsDictionary.ContainsKey(UploadChunkSizeMbKey) && !string.IsNullOrEmpty(contentsAsDictionary[UploadChunkSizeMbKey]))
                 {
-                    // The text is parsed with the current culture. Unlike the boolean keys, an
-                    // unparsable value falls back for this key only. For example, "150" gives 150.
-                    var result = double.TryParse(contentsAsDictionary[UploadChunkSizeMbKey], out double val);
+                    // The text is parsed with the invariant culture that the generator writes. Unlike
+                    // the boolean keys, an unparsable value falls back for this key only. For
+                    // example, "150" gives 150.
+                    var result = double.TryParse(contentsAsDictionary[UploadChunkSizeMbKey], System.Globalization.NumberStyles.Float,
+                        System.Globalization.CultureInfo.InvariantCulture, out double val);
                     if (result)
                         skinningLabels.UploadChunkSizeMb = val;
                     else
