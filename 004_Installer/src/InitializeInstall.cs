@@ -121,6 +121,7 @@ namespace Installer
                         args += " /S";
 
                     Restart(args);
+                    return;
                 }
 
                 _log.WriteToFileThreadSafe("Old installation missing. Continuing");
@@ -178,6 +179,7 @@ namespace Installer
             catch (Exception ex)
             {
                 _log.WriteToFileThreadSafe("Failed to start installation: " + ex.Message);
+                DisplayView(InstallationView.Failed);
             }
         }
 
@@ -204,7 +206,17 @@ namespace Installer
         {
             var latestVersion = GetPcVersion();
             _log.WriteToFileThreadSafe($"Latest version: {latestVersion}");
-            var currentVersion = RetryHelper.Execute(ReadCurrentAppVersion);
+            string currentVersion;
+            try
+            {
+                currentVersion = RetryHelper.Execute(ReadCurrentAppVersion);
+            }
+            catch (Exception ex)
+            {
+                // An unreadable version.info counts as no version, so the client is installed again.
+                _log.WriteToFileThreadSafe("Could not read the current version: " + ex.Message);
+                currentVersion = string.Empty;
+            }
             _log.WriteToFileThreadSafe($"Current version: {currentVersion}");
             var upToDate = !string.IsNullOrEmpty(currentVersion) && currentVersion == latestVersion;
             return upToDate;
@@ -422,8 +434,15 @@ namespace Installer
             if (Directory.Exists(oldInstallPath))
             {
                 _log.WriteToFileThreadSafe("StartReinstall: Found old installation");
-                LaunchExtensionInstaller(Path.Combine(oldInstallPath, "Installer.exe"), "/U");
-                _log.WriteToFileThreadSafe("StartReinstall: installer.exe /U done");
+                try
+                {
+                    LaunchExtensionInstaller(Path.Combine(oldInstallPath, "Installer.exe"), "/U");
+                    _log.WriteToFileThreadSafe("StartReinstall: installer.exe /U done");
+                }
+                catch (Exception exception)
+                {
+                    _log.WriteToFileThreadSafe($"StartReinstall: Error launching installer.exe /U: {exception.Message}");
+                }
 
                 RetryHelper.Execute(RestartExplorer);
 
@@ -573,6 +592,7 @@ namespace Installer
             {
                 _log.WriteToFileThreadSafe("005: DownLoadDotNet:  threw WebException: " + e);
                 SendClose(1);
+                throw;
             }
         }
 
@@ -662,9 +682,8 @@ namespace Installer
 
                     if (_regHelper.DotNetIsInstalled())
                     {
+                        // The installation in progress goes on from here.
                         _log.WriteToFileThreadSafe(".net 4.7.2 installation done, no restart needed");
-
-                        StartInstallation();
                     }
                     else
                     {
@@ -780,7 +799,8 @@ namespace Installer
 
             try
             {
-                versionString = new StreamReader(entry.OpenRead(downloadserver)).ReadToEnd();
+                using (var reader = new StreamReader(entry.OpenRead(downloadserver)))
+                    versionString = reader.ReadToEnd();
             }
             catch (System.Net.WebException ex)
             {
@@ -897,6 +917,7 @@ namespace Installer
                                 {
                                     _log.WriteToFileThreadSafe(
                                         $"Could not extract {file.FileName} because: {exception.Message}");
+                                    throw;
                                 }
                             }
                         }
@@ -946,13 +967,13 @@ namespace Installer
 
                 psi.UseShellExecute = true;
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
-                var process = new Process {StartInfo = psi};
+                using (var process = new Process {StartInfo = psi})
+                {
+                    process.Start();
 
-                process.Start();
-
-                process.WaitForExit(60000);
-
-                return process.ExitCode;
+                    // One still running after a minute is not started again; -1 reports it.
+                    return process.WaitForExit(60000) ? process.ExitCode : -1;
+                }
             });
         }
 
@@ -997,6 +1018,8 @@ namespace Installer
                     MessageBox.Show("Downloading failed " + Environment.NewLine + exception.Message);
                     SendClose(1);
                 }
+
+                throw;
             }
         }
 
@@ -1200,11 +1223,10 @@ namespace Installer
 
         public void EndPcClient(string processName)
         {
-            var process = Process.GetProcessesByName(processName);
-            if (process.Length != 0)
+            foreach (var process in Process.GetProcessesByName(processName))
             {
-                process[0].Kill();
-                process[0].WaitForExit();
+                process.Kill();
+                process.WaitForExit();
             }
         }
 

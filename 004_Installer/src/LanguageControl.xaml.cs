@@ -21,7 +21,7 @@ namespace Installer
             // The list is sorted by native name, so the picker shows each language in its own
             // script and order.
             CultureInfos = EmbeddedLocalizationHandler.SupportedCultures.OrderBy(l => l.NativeName).ToList();
-            var firstLanguage = CultureInfos.FirstOrDefault(c => c.Name == CultureInfo.CurrentCulture.Name);
+            var firstLanguage = CultureInfos.FirstOrDefault(c => c.Name == CultureInfo.CurrentUICulture.Name);
             // Falls back to the default culture when the current UI culture has no embedded
             // resources.
             SelectedCulture = firstLanguage ?? EmbeddedLocalizationHandler.DefaultCulture;

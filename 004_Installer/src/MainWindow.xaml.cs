@@ -93,7 +93,8 @@ namespace Installer
             }
             else
             {
-                if (_isReinstall)
+                // A silent reinstall starts in AutoStartOperation below, so it runs only once.
+                if (_isReinstall && !_isSilent)
                 {
                     _installer.StartReinstall();
                 }
@@ -204,6 +205,8 @@ namespace Installer
             {
                 var image = new BitmapImage();
                 image.BeginInit();
+                // Decoded while loading, so the stream can be closed below.
+                image.CacheOption = BitmapCacheOption.OnLoad;
                 image.StreamSource = sidebarImageStream;
                 image.EndInit();
 
@@ -215,7 +218,7 @@ namespace Installer
             Stream iconStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Installer.ClientGraphic.programIcon.ico");
             if (iconStream != null)
             {
-                Icon = BitmapFrame.Create(iconStream);
+                Icon = BitmapFrame.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 iconStream.Close();
             }
         }

@@ -42,14 +42,14 @@ namespace Installer
                 string languageName = "";
                 if (name.Equals("Localization.resources"))
                 {
-                    // The first request for localization resources uses the OS culture, or en-US
+                    // The first request for localization resources uses the OS UI culture, or en-US
                     // when that culture is not embedded; later requests follow the culture picked
                     // in the language control.
                     if (_loadedLocalizationDll == false)
                     {
-                        if (assemblies.Contains($@"{CultureInfo.CurrentCulture.Name}\Localization.resources.dll"))
+                        if (assemblies.Contains($@"{CultureInfo.CurrentUICulture.Name}\Localization.resources.dll"))
                         {
-                            languageName = CultureInfo.CurrentCulture.Name;
+                            languageName = CultureInfo.CurrentUICulture.Name;
                         }
                         else
                         {
@@ -93,6 +93,7 @@ namespace Installer
                 byte[] assemblyData = new byte[16384];
                 byte[] allData;
 
+                using (stream)
                 using (var ms = new MemoryStream())
                 {
                     int read;

@@ -16,12 +16,12 @@ namespace Installer.AdminWaitManagement
         }
 
         /// <summary>
-        /// Launches an elevated copy and kills the current process. It only returns when the launch
-        /// threw: false after error 1223 (cancelled), true after any other Win32 error.
+        /// Launches an elevated copy and kills the current process. It only returns, with false,
+        /// after error 1223 (cancelled); any other Win32 error is rethrown.
         /// </summary>
         private bool RestartAsAdmin(string argumentString)
         {
-            bool isCancelled = true;
+            bool isCancelled = false;
 
             ProcessStartInfo elevatedProcessInfo = GetOwnProcessStartInfo(argumentString);
             try
@@ -33,11 +33,15 @@ namespace Installer.AdminWaitManagement
             {
                 if (w32ex.NativeErrorCode == 1223)
                 {
-                    isCancelled = false;
+                    isCancelled = true;
+                }
+                else
+                {
+                    throw;
                 }
             }
 
-            return isCancelled;
+            return !isCancelled;
         }
 
         private static ProcessStartInfo GetOwnProcessStartInfo(string argumentString = "")
@@ -57,8 +61,8 @@ namespace Installer.AdminWaitManagement
         public void LaunchAdminInstance()
         {
             // No arguments are passed on, so the elevated instance does not get the original
-            // command line.
-            Process.Start(GetOwnProcessStartInfo(""));
+            // command line. A cancelled elevation prompt is ignored.
+            LaunchHelper.CancelCheckLaunch(GetOwnProcessStartInfo(""));
         }
 
         public void RunActionAsAdmin(string argumentString, Action action, string caption, string restartMessage)

@@ -42,7 +42,17 @@ namespace Installer.AdminWaitManagement
 
         private bool AllAdminsAreDone()
         {
-            var allStartEnd = ParseFile();
+            List<StartEndLog> allStartEnd;
+            try
+            {
+                allStartEnd = ParseFile();
+            }
+            catch (IOException)
+            {
+                // An elevated instance is writing its line; the next poll reads the file again.
+                return false;
+            }
+
             // An empty log means no admin instance has started yet, so it must not count as done.
             if (allStartEnd.Count == 0) return false;
 

@@ -34,8 +34,8 @@ namespace Installer.AdminWaitManagement
         public static void EnsureRunningFromTemp()
         {
             var currentExe = Assembly.GetEntryAssembly()?.Location;
-            // Any path containing "temp", in any case, counts as already running from temp.
-            if (currentExe != null && currentExe.ToLowerInvariant().Contains("temp"))
+            // Running from the temp folder itself, in any case, counts as already running from temp.
+            if (currentExe != null && string.Equals(Path.GetDirectoryName(currentExe), Paths.TempPath, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
@@ -53,7 +53,8 @@ namespace Installer.AdminWaitManagement
             
             ProcessStartInfo startInfo = new ProcessStartInfo(newFilePath)
             {
-                Arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1))
+                // An argument with a space is quoted, so the copy gets it whole.
+                Arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(a => a.Contains(" ") ? $"\"{a}\"" : a))
             };
 
             CancelCheckLaunch(startInfo);
