@@ -218,8 +218,8 @@ namespace IxreVex.Tests
 
             public IRegistryKey OpenUserHiveNoWow(bool writable) => throw new NotSupportedException();
             public IRegistryKey OpenMachineHiveNoWow(bool writable) => throw new NotSupportedException();
-            public IRegistryKey OpenClassesRootHiveNoWow(bool v) => throw new NotSupportedException();
-            public IRegistryKey OpenClassesRootHive(bool v) => throw new NotSupportedException();
+            public IRegistryKey OpenClassesRootHiveNoWow(bool writable) => throw new NotSupportedException();
+            public IRegistryKey OpenClassesRootHive(bool writable) => throw new NotSupportedException();
             public void DeleteSubKeyTree(string path, bool throwOnMissingKey) => throw new NotSupportedException();
             public void DeleteSubKey(string path, bool throwOnMissingKey) => throw new NotSupportedException();
             public IRegistryKey CreateSubKey(string path) => throw new NotSupportedException();

@@ -13,8 +13,8 @@ namespace Foundation.OS
         IRegistryKey OpenUserHiveNoWow(bool writable);
         IRegistryKey OpenMachineHive(bool writable);
         IRegistryKey OpenMachineHiveNoWow(bool writable);
-        IRegistryKey OpenClassesRootHiveNoWow(bool v);
-        IRegistryKey OpenClassesRootHive(bool v);
+        IRegistryKey OpenClassesRootHiveNoWow(bool writable);
+        IRegistryKey OpenClassesRootHive(bool writable);
     }
 
     /// <summary>

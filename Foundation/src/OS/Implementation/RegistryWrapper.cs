@@ -42,7 +42,7 @@ namespace Foundation.OS.Implementation
             return RegistryKeyWrapper.Wrap(key);
         }
 
-        public IRegistryKey OpenClassesRootHiveNoWow(bool v)
+        public IRegistryKey OpenClassesRootHiveNoWow(bool writable)
         {
             RegistryView view = Environment.Is64BitOperatingSystem
                 ? RegistryView.Registry64
@@ -54,7 +54,7 @@ namespace Foundation.OS.Implementation
             return RegistryKeyWrapper.Wrap(key);
         }
 
-        public IRegistryKey OpenClassesRootHive(bool v)
+        public IRegistryKey OpenClassesRootHive(bool writable)
         {
             RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Default);
             return RegistryKeyWrapper.Wrap(key);
