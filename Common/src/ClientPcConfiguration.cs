@@ -113,7 +113,7 @@ namespace Common
             if (_programConfiguration.IsVdiClient)
             {
                 if (_programConfiguration.VdiConfiguration.HasUserConfigDrive &&
-                    _programConfiguration.VdiConfiguration.UserConfigDrive != "calculate")
+                    _programConfiguration.VdiConfiguration.UserConfigDrive != VdiConfiguration.USER_DRIVE_CALCULATE_MAGIC_VALUE)
                     return Path.Combine(_programConfiguration.VdiConfiguration.UserConfigDrive, "RfUserData",
                         _vdiGuid);
                 if (_programConfiguration.VdiConfiguration.RoamingMetadataLocation)
@@ -240,7 +240,7 @@ namespace Common
                 if (_programConfiguration.IsVdiClient)
                 {
                     // The VDI policy overrides the user's data drive unless it says "calculate".
-                    if (_programConfiguration.VdiConfiguration.CacheFileLocation != "calculate")
+                    if (_programConfiguration.VdiConfiguration.CacheFileLocation != VdiConfiguration.CACHE_FILE_LOCATION_MAGIC_VALUE)
                         Configuration.DataDrive = _programConfiguration.VdiConfiguration.CacheFileLocation;
                     if (!_programConfiguration.VdiConfiguration.UserAllowedToSetCacheDelay)
                         Configuration.CacheDelay = _programConfiguration.CacheDeleay;
@@ -317,8 +317,8 @@ namespace Common
 
                 if (string.IsNullOrEmpty(Configuration.OverwriteLanguage))
                 {
-                    var currectCulture = CultureInfo.CurrentUICulture.Name;
-                    Configuration.OverwriteLanguage = currectCulture;
+                    var currentCulture = CultureInfo.CurrentUICulture.Name;
+                    Configuration.OverwriteLanguage = currentCulture;
                 }
 
                 LoadVersionInfo();
@@ -453,13 +453,13 @@ namespace Common
                     return;
 
                 LogInfo("SSO detected : {0}", adSsoValue);
-                var windowsIdenty = WindowsIdentity.GetCurrent();
+                var windowsIdentity = WindowsIdentity.GetCurrent();
 
-                if (windowsIdenty.Name.Contains(@"\"))
+                if (windowsIdentity.Name.Contains(@"\"))
                 {
-                    var nameSlit = windowsIdenty.Name.Split('\\');
-                    var domainName = nameSlit[0];
-                    var loginName = nameSlit[1];
+                    var nameSplit = windowsIdentity.Name.Split('\\');
+                    var domainName = nameSplit[0];
+                    var loginName = nameSplit[1];
                     var domainContext = new System.DirectoryServices.ActiveDirectory.DirectoryContext(System.DirectoryServices.ActiveDirectory.DirectoryContextType.Domain, domainName);
                     var domain = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(domainContext);
                     var root = domain.GetDirectoryEntry();
@@ -497,13 +497,12 @@ namespace Common
                                 var pwdLastSetBinary = (long)searchResult.Properties["pwdLastSet"][0];
                                 var pwdLastSet = DateTime.FromFileTimeUtc(pwdLastSetBinary);
 
-                                var token = new AdSsoToken { A = windowsIdenty.Name, B = pwdLastSetBinary };
+                                var token = new AdSsoToken { A = windowsIdentity.Name, B = pwdLastSetBinary };
                                 var tokenjson = JsonConvert.SerializeObject(token);
                                 // Throws if the account has no mail; the outer catch then logs the
                                 // failure and nothing is saved.
                                 var mail = (string)searchResult.Properties["mail"][0];
-                                var target = tokenjson;
-                                _credentialManager.SaveCredentials(mail, target, "IxreVex");
+                                _credentialManager.SaveCredentials(mail, tokenjson, "IxreVex");
 
                                 LogInfo("Group found and user should use id to login: {0} - {1} Last passwordReset: {2}", 
                                     Configuration.UserId, objectGuid, pwdLastSet);

@@ -34,8 +34,8 @@ namespace Common
             // same share count as equal, and List.Contains or Remove will match the first ACL for
             // that share. A null or a non-ShareACL argument is not equal. GetHashCode is not
             // overridden to match, so hash-based collections will not follow this equality.
-            var local = obj as ShareACL;
-            return local != null && local.ShareId == this.ShareId;
+            var other = obj as ShareACL;
+            return other != null && other.ShareId == this.ShareId;
         }
 
         /// <summary>
@@ -44,19 +44,19 @@ namespace Common
         /// </summary>
         public static ShareACL ToShareAcl(UserAcl acl)
         {
-            ShareACL local = null;
+            ShareACL shareAcl = null;
             if (acl != null)
             {
-                local = new ShareACL();
+                shareAcl = new ShareACL();
 
-                local.AclType = acl.AclType;
-                local.ByUserId = acl.ByUserId;
-                local.FileShareRights = acl.FileRights;
-                local.ShareId = acl.ShareId;
-                local.ShareShareRights = acl.ShareRights;
-                local.AclToken = acl.UserId;
+                shareAcl.AclType = acl.AclType;
+                shareAcl.ByUserId = acl.ByUserId;
+                shareAcl.FileShareRights = acl.FileRights;
+                shareAcl.ShareId = acl.ShareId;
+                shareAcl.ShareShareRights = acl.ShareRights;
+                shareAcl.AclToken = acl.UserId;
             }
-            return local;
+            return shareAcl;
 
         }
 
@@ -66,19 +66,19 @@ namespace Common
         /// </summary>
         public static ShareACL ToShareAcl(GroupAcl acl)
         {
-            ShareACL local = null;
+            ShareACL shareAcl = null;
             if (acl != null)
             {
-                local = new ShareACL();
+                shareAcl = new ShareACL();
 
-                local.AclType = acl.AclType;
-                local.ByUserId = "Admin";
-                local.FileShareRights = acl.FileRights;
-                local.ShareId = acl.ShareId;
-                local.ShareShareRights = acl.ShareRights;
-                local.AclToken = acl.GroupId;
+                shareAcl.AclType = acl.AclType;
+                shareAcl.ByUserId = "Admin";
+                shareAcl.FileShareRights = acl.FileRights;
+                shareAcl.ShareId = acl.ShareId;
+                shareAcl.ShareShareRights = acl.ShareRights;
+                shareAcl.AclToken = acl.GroupId;
             }
-            return local;
+            return shareAcl;
 
         }
 

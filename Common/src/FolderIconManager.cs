@@ -36,8 +36,7 @@ namespace Common
                 uint FCS_FORCEWRITE = 0x00000002;
                 uint FCS_WRITE = (FCS_READ | FCS_FORCEWRITE);
 
-                string path = FolderPath;
-                uint CUSTOMSETTING = SHGetSetFolderCustomSettings(ref customSetting, path, FCS_FORCEWRITE);
+                SHGetSetFolderCustomSettings(ref customSetting, FolderPath, FCS_FORCEWRITE);
             }
             catch (Exception ex)
             {
@@ -63,8 +62,7 @@ namespace Common
                 uint FCS_READ = 0x00000001;
                 uint FCS_FORCEWRITE = 0x00000002;
                 uint FCS_WRITE = (FCS_READ | FCS_FORCEWRITE);
-                string path = FolderPath;
-                uint CUSTOMSETTING = SHGetSetFolderCustomSettings(ref customSetting, path, (uint)FCS_FORCEWRITE);
+                SHGetSetFolderCustomSettings(ref customSetting, FolderPath, FCS_FORCEWRITE);
             }
             catch (Exception ex)
             {

@@ -102,7 +102,7 @@ namespace Common
 
 		private List<LanguageId> LoadLanguages()
 		{
-			List<LanguageId> tmpLIst = new List<LanguageId>();
+			List<LanguageId> languages = new List<LanguageId>();
 			var parent = _localizationData.Descendants("Label").FirstOrDefault(x => x.Value == "languages").Parent;
 
 			var requiredLabels = parent.Descendants();
@@ -111,13 +111,13 @@ namespace Common
 				var key = element.Name.ToString();
 				var value = element.Value;
 				if (value != "languages")
-					tmpLIst.Add(new LanguageId()
+					languages.Add(new LanguageId()
 					{
 						Id = key,
 						Name = value
 					});
 			}
-			return tmpLIst;
+			return languages;
 		}
 	}
 }

@@ -55,17 +55,17 @@ namespace Common
             SecurityIdentifier Users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
             SecurityIdentifier Administrators = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
             SecurityIdentifier LocalSystem = new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null);
-            FileSystemAccessRule CmdOutputUersRule = new FileSystemAccessRule(Users,
+            FileSystemAccessRule usersRule = new FileSystemAccessRule(Users,
                 FileSystemRights.FullControl,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None, AccessControlType.Allow);
 
-            FileSystemAccessRule CmdOutpuAdminstRule = new FileSystemAccessRule(Administrators,
+            FileSystemAccessRule administratorsRule = new FileSystemAccessRule(Administrators,
                 FileSystemRights.FullControl,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None, AccessControlType.Allow);
 
-            FileSystemAccessRule CmdOutpuLocalSystemRule = new FileSystemAccessRule(LocalSystem,
+            FileSystemAccessRule localSystemRule = new FileSystemAccessRule(LocalSystem,
                 FileSystemRights.FullControl,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                 PropagationFlags.None, AccessControlType.Allow);
@@ -76,9 +76,9 @@ namespace Common
             DirInfo.SetAccessControl(DirSec);
 
 
-            DirSec.AddAccessRule(CmdOutputUersRule);
-            DirSec.AddAccessRule(CmdOutpuAdminstRule);
-            DirSec.AddAccessRule(CmdOutpuLocalSystemRule);
+            DirSec.AddAccessRule(usersRule);
+            DirSec.AddAccessRule(administratorsRule);
+            DirSec.AddAccessRule(localSystemRule);
 
             DirInfo.SetAccessControl(DirSec);
         }

@@ -177,10 +177,10 @@ namespace Common
 		{
 			try
 			{
-				var result1 = Regex.Match(rawPath, CustomPlaceHolderRegExp).Value;
-				var result2 = result1.Substring(1, result1.Length - 2);
-				string resultString = $"%{result2}%";
-				return rawPath.Replace(result1, resultString);
+				var placeHolder = Regex.Match(rawPath, CustomPlaceHolderRegExp).Value;
+				var variableName = placeHolder.Substring(1, placeHolder.Length - 2);
+				string resultString = $"%{variableName}%";
+				return rawPath.Replace(placeHolder, resultString);
 			}
 			catch
 			{

@@ -47,7 +47,7 @@ namespace Common
 
             try
             {
-                var basePath = GetVdiEnvironmenPath();
+                var basePath = GetVdiEnvironmentPath();
 
                 if (!string.IsNullOrEmpty(basePath))
                 {
@@ -79,7 +79,7 @@ namespace Common
 
         private void SaveVdiGuid(ClientVdiUserId clientVdiUserId)
         {
-            var basePath = GetVdiEnvironmenPath();
+            var basePath = GetVdiEnvironmentPath();
 
             if (!string.IsNullOrEmpty(basePath))
             {
@@ -103,7 +103,7 @@ namespace Common
             }
         }
 
-        private string GetVdiEnvironmenPath()
+        private string GetVdiEnvironmentPath()
         {
             var basePath = "";
             try

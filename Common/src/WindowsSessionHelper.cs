@@ -10,7 +10,7 @@ namespace Common
         {
             try
             {
-                var stringSid = (string) null;
+                string stringSid = null;
                 var bufLength = 0;
                 var ret = GetTokenInformation(WindowsIdentity.GetCurrent().Token, TokenInformationClass.TokenUser,
                     IntPtr.Zero, bufLength, out bufLength);
