@@ -55,13 +55,13 @@ namespace Installer
             {
                 // We're assuming tha WPF creates a [lang].resources.dll's in a [lang] folder to the executable (that we have embedded in binary resources)
                 CultureInfo culture = new CultureInfo("");
-                foreach (string rescoure in System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceNames().Where(s => s.EndsWith(".resources.dll")))
+                foreach (string resourceName in System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceNames().Where(s => s.EndsWith(".resources.dll")))
                 {
                     try
                     {
                         // The culture name is the text before the first backslash in the resource
                         // name; names that are not valid cultures throw and are skipped.
-                        culture = CultureInfo.GetCultureInfo(rescoure.Split('\\')[0]);
+                        culture = CultureInfo.GetCultureInfo(resourceName.Split('\\')[0]);
                         SupportedCultures.Add(culture);
                     }
                     catch

@@ -553,7 +553,7 @@ namespace Installer
 
             RegisterUninstallInfo("QuietUninstallString", _destinationPathForSelf + " /U /S");
             RegisterUninstallInfo("InstallLocation", _pcExtractingDir);
-            var iconpath = (Path.Combine(_skinningFolder, "programIcon.ico"));
+            var iconpath = Path.Combine(_skinningFolder, "programIcon.ico");
 
             RegisterUninstallInfo("DisplayIcon", iconpath);
 
@@ -610,11 +610,11 @@ namespace Installer
         }
 
         [SuppressMessage("ReSharper", "StringLiteralTypo")]
-        private void DownloadVCPPVersion(string version)
+        private void DownloadVCPPVersion(string architecture)
         {
             //https://docs.microsoft.com/en-us/cpp/windows/redistributing-visual-cpp-files?view=vs-2019
 
-            var fileName = $"vc_redist.{version}.exe";
+            var fileName = $"vc_redist.{architecture}.exe";
 
             var localFileName = Path.Combine(_firstTimeFolder, fileName);
 
@@ -646,20 +646,20 @@ namespace Installer
         }
 
         [SuppressMessage("ReSharper", "StringLiteralTypo")]
-        private void InstallVCPPVersion(string version)
+        private void InstallVCPPVersion(string architecture)
         {
-            var filePath = Path.Combine(_firstTimeFolder, $"vc_redist.{version}.exe");
+            var filePath = Path.Combine(_firstTimeFolder, $"vc_redist.{architecture}.exe");
             var arguments = "/install /passive /norestart";
-            var process = new ProcessStartInfo(filePath);
-            process.Arguments = arguments;
-            Process.Start(process)?.WaitForExit();
+            var startInfo = new ProcessStartInfo(filePath);
+            startInfo.Arguments = arguments;
+            Process.Start(startInfo)?.WaitForExit();
 
-            WriteTolog($"Installed VC++ {version}");
+            WriteTolog($"Installed VC++ {architecture}");
 
             if (File.Exists(filePath))
                 File.Delete(filePath);
 
-            WriteTolog($"Deleted VC++ {version} installer");
+            WriteTolog($"Deleted VC++ {architecture} installer");
         }
 
         private void InstallDotNet()
@@ -787,7 +787,7 @@ namespace Installer
 
             var updateName = isDefault ? _installerInfo.UpdateName : loadSkinningLabels.UpdateName;
 
-            var entry = new System.Net.WebClient();
+            var webClient = new System.Net.WebClient();
 
             var downloadserver = string.IsNullOrEmpty(updateName)
                 ? "https://update.example/PcClient/Version.info"
@@ -799,7 +799,7 @@ namespace Installer
 
             try
             {
-                using (var reader = new StreamReader(entry.OpenRead(downloadserver)))
+                using (var reader = new StreamReader(webClient.OpenRead(downloadserver)))
                     versionString = reader.ReadToEnd();
             }
             catch (System.Net.WebException ex)
@@ -996,8 +996,6 @@ namespace Installer
 
         private void DownloadFile(string url, string localfile)
         {
-            var downloadServer = url;
-
             WriteTolog("Starting download to " + localfile);
             try
             {
@@ -1006,7 +1004,7 @@ namespace Installer
                 var wc = new System.Net.WebClient();
                 wc.Proxy = proxy;
                 RetryHelper.SkipWebExceptions = false;
-                RetryHelper.Execute(() => { wc.DownloadFile(new Uri(downloadServer), localfile); });
+                RetryHelper.Execute(() => { wc.DownloadFile(new Uri(url), localfile); });
             }
             catch (Exception exception)
             {
@@ -1111,7 +1109,7 @@ namespace Installer
                 {
                     using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceLocation))
                     {
-                        using (var fileStream = new FileStream(@Path.Combine(outputDir, fileName), FileMode.Create))
+                        using (var fileStream = new FileStream(Path.Combine(outputDir, fileName), FileMode.Create))
                         {
                             if (stream != null)
                                 for (var i = 0; i < stream.Length; i++)
@@ -1206,7 +1204,6 @@ namespace Installer
                 shortcut.IconLocation = Path.Combine(_skinningFolder, "programIcon.ico");
 
                 var toLaunch = GetTheExecutableToLaunch();
-                shortcut.TargetPath = Path.Combine(_pcExtractingDir, toLaunch + ".exe");
                 shortcut.TargetPath = Path.Combine(_pcExtractingDir, toLaunch + ".exe");
                 RetryHelper.Execute(() => { shortcut.Save(); });
             }

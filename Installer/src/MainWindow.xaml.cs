@@ -170,10 +170,10 @@ namespace Installer
         {
             try
             {
-                IWebProxy https_proxy = WebRequest.DefaultWebProxy;
-                https_proxy.Credentials = CredentialCache.DefaultCredentials;
+                IWebProxy proxy = WebRequest.DefaultWebProxy;
+                proxy.Credentials = CredentialCache.DefaultCredentials;
 
-                var client = new WebClient { Proxy = https_proxy };
+                var client = new WebClient { Proxy = proxy };
                 client.DownloadString(@"https://Update.IxreVex.example/PcClient/");
                 return true;
             }
@@ -291,26 +291,26 @@ namespace Installer
             switch (view)
             {
                 case InstallationView.AlreadyInstalled:
-                    DisplayTest2.Text = Localization.Cultures.Resources.l_ApplicationIsInstalled;
+                    MessageText.Text = Localization.Cultures.Resources.l_ApplicationIsInstalled;
                     ButtonInstall.IsEnabled = false;
                     break;
 
                 case InstallationView.Welcome:
-                    DisplayTest1.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_FirstMessageThree", _appName);
-                    DisplayTest2.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_FirstMessageOne", _appName) + Environment.NewLine +
+                    HeadingText.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_FirstMessageThree", _appName);
+                    MessageText.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_FirstMessageOne", _appName) + Environment.NewLine +
                                         Localization.Cultures.Resources.l_FirstMessageTwo + Environment.NewLine + Localization.Cultures.Resources.ForAllUsers;
                     break;
 
                 case InstallationView.Uninstall:
-                    DisplayTest1.Text = Localization.Cultures.Resources.l_UninstallMessage;
-                    DisplayTest2.Text = Localization.Cultures.Resources.ForAllUsers;
+                    HeadingText.Text = Localization.Cultures.Resources.l_UninstallMessage;
+                    MessageText.Text = Localization.Cultures.Resources.ForAllUsers;
                     ButtonInstall.Content = Localization.Cultures.Resources.l_Uninstall;
                     break;
 
                 case InstallationView.Uninstallation:
                     LanguageControl.Visibility = Visibility.Collapsed;
-                    DisplayTest1.Text = _appName;
-                    DisplayTest2.Text = string.Format("{0}. {1}...", Localization.Cultures.Resources.please_wait, Localization.Cultures.Resources.Uninstalling);
+                    HeadingText.Text = _appName;
+                    MessageText.Text = string.Format("{0}. {1}...", Localization.Cultures.Resources.please_wait, Localization.Cultures.Resources.Uninstalling);
                     InfoLabel.Text = string.Empty;
                     ButtonInstall.IsEnabled = false;
                     ButtonCancel.IsEnabled = false;
@@ -318,8 +318,8 @@ namespace Installer
 
                 case InstallationView.UninstallationDone:
                     LanguageControl.Visibility = Visibility.Collapsed;
-                    DisplayTest1.Text = _appName;
-                    DisplayTest2.Text = Localization.Cultures.Resources.l_UninstalledSuccess;
+                    HeadingText.Text = _appName;
+                    MessageText.Text = Localization.Cultures.Resources.l_UninstalledSuccess;
                     ButtonCancel.Visibility = Visibility.Hidden;
                     ButtonInstall.Visibility = Visibility.Hidden;
                     FinishButton.Visibility = Visibility.Visible;
@@ -327,15 +327,15 @@ namespace Installer
 
                 case InstallationView.Installation:
                     LanguageControl.Visibility = Visibility.Collapsed;
-                    DisplayTest1.Text = _appName;
-                    DisplayTest2.Text = Localization.Cultures.Resources.l_Installing;
+                    HeadingText.Text = _appName;
+                    MessageText.Text = Localization.Cultures.Resources.l_Installing;
                     ButtonCancel.IsEnabled = false;
                     break;
 
                 case InstallationView.InstallationDone:
                     LanguageControl.Visibility = Visibility.Collapsed;
-                    DisplayTest1.Text = _appName;
-                    DisplayTest2.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_ProgramInstalled", _appName);
+                    HeadingText.Text = _appName;
+                    MessageText.Text = EmbeddedLocalizationHandler.TranslateHardKey("l_ProgramInstalled", _appName);
                     InfoLabel.Text = "";
                     ButtonCancel.Visibility = Visibility.Hidden;
                     ButtonInstall.Visibility = Visibility.Hidden;
@@ -344,8 +344,8 @@ namespace Installer
                     break;
 
                 case InstallationView.Failed:
-                    DisplayTest1.Text = _appName;
-                    DisplayTest2.Text = Localization.Cultures.Resources.l_install + " " + Localization.Cultures.Resources.l_Failed;
+                    HeadingText.Text = _appName;
+                    MessageText.Text = Localization.Cultures.Resources.l_install + " " + Localization.Cultures.Resources.l_Failed;
                     InfoLabel.Text = string.Empty;
                     ButtonCancel.Visibility = Visibility.Hidden;
                     ButtonInstall.Visibility = Visibility.Hidden;

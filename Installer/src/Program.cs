@@ -37,7 +37,7 @@ namespace Installer
             lock (_lock)
             {
                 string name = args.Name.Split(',')[0].Trim();
-                var assemblies = Assembly.GetExecutingAssembly().GetManifestResourceNames();
+                var resourceNames = Assembly.GetExecutingAssembly().GetManifestResourceNames();
 
                 string languageName = "";
                 if (name.Equals("Localization.resources"))
@@ -47,13 +47,13 @@ namespace Installer
                     // in the language control.
                     if (_loadedLocalizationDll == false)
                     {
-                        if (assemblies.Contains($@"{CultureInfo.CurrentUICulture.Name}\Localization.resources.dll"))
+                        if (resourceNames.Contains($@"{CultureInfo.CurrentUICulture.Name}\Localization.resources.dll"))
                         {
                             languageName = CultureInfo.CurrentUICulture.Name;
                         }
                         else
                         {
-                            languageName = "en-US";
+                            languageName = EmbeddedLocalizationHandler.DefaultCultureCode;
                         }
 
                         _loadedLocalizationDll = true;

@@ -69,13 +69,13 @@ namespace Installer.AdminWaitManagement
             var parsed = new List<StartEndLog>();
             // Throws if the file is missing, for instance once it has been deleted.
             var lines = File.ReadAllLines(TempFileName);
-            var skipOwnProcess = Process.GetCurrentProcess().Id;
+            var ownProcessId = Process.GetCurrentProcess().Id;
             foreach (string line in lines)
             {
                 if (string.IsNullOrEmpty(line)) continue;
                 // The caller's own START is skipped, otherwise its unmatched entry would keep the
                 // counts unequal forever.
-                if (line.StartsWith(skipOwnProcess + "-")) continue;
+                if (line.StartsWith(ownProcessId + "-")) continue;
 
                 parsed.Add(new StartEndLog(line));
             }

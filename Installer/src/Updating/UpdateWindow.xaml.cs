@@ -15,7 +15,7 @@ namespace Installer.Updating
             InitializeComponent();
         }
 
-        public void ProgressUpdate(int procentage)
+        public void ProgressUpdate(int percentage)
         {
             try
             {
@@ -23,17 +23,17 @@ namespace Installer.Updating
                 // down does nothing.
                 Dispatcher?.Invoke(() =>
                 {
-                    if (procentage == 0)
+                    if (percentage == 0)
                     {
                         updateProgress.IsIndeterminate = true;
                     }
                     else
                     {
                         updateProgress.IsIndeterminate = false;
-                        updateProgress.Value = procentage;
-                        progressText.Text = $"{procentage}%";
+                        updateProgress.Value = percentage;
+                        progressText.Text = $"{percentage}%";
                         // Taskbar progress takes a fraction: 45 percent becomes 0.45.
-                        taskProgress.ProgressValue = procentage / 100d;
+                        taskProgress.ProgressValue = percentage / 100d;
                     }
                 });
             }
