@@ -782,10 +782,10 @@ namespace Installer
             }
 
             var skinManager = new SkinningManager(null);
-            var loadSkinningLabels = skinManager.LoadSkinningLabels();
-            var isDefault = loadSkinningLabels.IsDefault;
+            var skinningLabels = skinManager.LoadSkinningLabels();
+            var isDefault = skinningLabels.IsDefault;
 
-            var updateName = isDefault ? _installerInfo.UpdateName : loadSkinningLabels.UpdateName;
+            var updateName = isDefault ? _installerInfo.UpdateName : skinningLabels.UpdateName;
 
             var webClient = new System.Net.WebClient();
 
